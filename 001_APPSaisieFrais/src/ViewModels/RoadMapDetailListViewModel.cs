@@ -6,7 +6,6 @@ using LIBSaisieFrais.Models;
 using Xamarin.Forms;
 using Acr.UserDialogs;
 using APPSaisieFrais.Helpers;
-using APPSaisieFrais.Views.ShareFile;
 
 namespace APPSaisieFrais.ViewModels
 {

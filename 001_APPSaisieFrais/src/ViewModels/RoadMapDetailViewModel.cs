@@ -7,7 +7,6 @@ using LIBSaisieFrais.Models;
 using Xamarin.Forms;
 using Acr.UserDialogs;
 using APPSaisieFrais.Helpers;
-using APPSaisieFrais.Views.ShareFile;
 using Xamarin.Essentials;
 using System.IO;
 

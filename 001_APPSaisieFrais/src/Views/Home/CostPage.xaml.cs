@@ -7,7 +7,6 @@ using LIBSaisieFrais.Models;
 using System.Collections.Generic;
 using APPSaisieFrais.Helpers;
 using Acr.UserDialogs;
-using LIBSaisieFrais;
 using System.IO;
 using APPSaisieFrais.Services;
 

@@ -1,4 +1,3 @@
-using Abbyy.CloudSdk.V2.Client.Api;
 using Acr.UserDialogs;
 using APPSaisieFrais.Helpers;
 using APPSaisieFrais.Resx;

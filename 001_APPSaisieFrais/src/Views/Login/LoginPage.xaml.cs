@@ -2,7 +2,6 @@ using System;
 using APPSaisieFrais.Helpers;
 using APPSaisieFrais.Resx;
 using APPSaisieFrais.Services;
-using LIBSaisieFrais;
 using LIBSaisieFrais.Models;
 using Acr.UserDialogs;
 using Xamarin.Forms;

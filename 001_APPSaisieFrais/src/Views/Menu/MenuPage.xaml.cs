@@ -1,5 +1,4 @@
 using APPSaisieFrais.Models;
-using APPSaisieFrais.Resources;
 using APPSaisieFrais.ViewModels;
 using System;
 using System.Collections.Generic;

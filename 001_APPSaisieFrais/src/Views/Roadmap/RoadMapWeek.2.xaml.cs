@@ -1,16 +1,9 @@
 using Xamarin.Forms;
-using Xamarin.Forms.Xaml;
 
 namespace APPSaisieFrais.Views.Roadmap
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class RoadMapWeek : CarouselPage
     {
-        public RoadMapWeek()
-        {
-            InitializeComponent();
-        }
-
         /// <summary>
         /// Builds the cell template for one day card: a blue header with the day, worker initials,
         /// service, shop, customer and service type, then a grey grid holding the summary line. It

@@ -2,11 +2,9 @@ using APPSaisieFrais.ViewModels;
 using System;
 using Xamarin.Essentials;
 using Xamarin.Forms;
-using Xamarin.Forms.Xaml;
 
 namespace APPSaisieFrais.Views.Roadmap
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class RoadMapWeek : CarouselPage
     {
         public RoadMapWeek(DateTime date)
@@ -188,7 +186,7 @@ namespace APPSaisieFrais.Views.Roadmap
             // The context is set only after the template exists, so pages built for the view
             // model's items get these bindings. The page's Navigation is passed so the view model
             // can push further pages from this one.
-            this.BindingContext = new RoadmapWeekViewModel(Navigation, date);
+            this.BindingContext = new RoadMapWeekViewModel(this);
         }
     }
 }

@@ -21,6 +21,12 @@ namespace APPSaisieFrais.Views.Roadmap
         private ToolbarItem titleThree;
         private ListView CurrentWeeksThree;
 
+        // Each week's day cell, written in the .8 piece.
+        private readonly Func<object> LoadCurrentWeeksTemplate = new p().LoadDataTemplate;
+        private readonly Func<object> LoadCurrentWeeksOneTemplate = new p().LoadDataTemplate;
+        private readonly Func<object> LoadCurrentWeeksTwoTemplate = new p().LoadDataTemplate;
+        private readonly Func<object> LoadCurrentWeeksThreeTemplate = new p().LoadDataTemplate;
+
         public RoadMapWeek()
         {
             InitializeComponent();
