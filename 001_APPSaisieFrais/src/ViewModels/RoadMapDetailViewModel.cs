@@ -154,12 +154,11 @@ namespace APPSaisieFrais.ViewModels
             {
                 UserDialogs.Instance.ShowLoading((string)Resources["LBL_LOADING"], MaskType.None);
                 byte[] reportAP = await WebDataServices.Instance.GetAsync<byte[]>("/roadmap/getreportappelprepa?idServices=" + idServices);
-                // An empty report fires informationSupp, but unlike the other two reports this
-                // does not return. A null array then throws on the next check and is reported by
-                // the catch.
+                // An empty report fires informationSupp, as the other two reports do.
                 if (reportAP == null || reportAP.Length == 0)
                 {
                     informationSuppName();
+                    return;
                 }
                 if (reportAP.Length > 0)
                 {
