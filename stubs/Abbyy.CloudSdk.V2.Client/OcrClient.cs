@@ -1,4 +1,4 @@
-// Stand-in for the cloud receipt OCR SDK (not served by any registry here). API surface only; the
+// Stand-in for the cloud receipt OCR SDK (not served by any registry here). API surface; the
 // recognition itself is in ReceiptReader.cs.
 using System;
 using System.Collections.Generic;
@@ -27,9 +27,14 @@ namespace Abbyy.CloudSdk.V2.Client
         {
         }
 
-        public Task<ReceiptTask> ProcessReceiptAsync(ReceiptProcessingParams parameters, Stream file, string fileName)
+        public async Task<ReceiptTask> ProcessReceiptAsync(ReceiptProcessingParams parameters, Stream file, string fileName)
         {
-            throw new NotImplementedException();
+            if (file == null)
+                throw new ArgumentNullException(nameof(file));
+            var xmlPath = await ReceiptReader.ReadAsync(file, fileName).ConfigureAwait(false);
+            var task = new ReceiptTask();
+            task.ResultUrls.Add(new Uri(Path.GetFullPath(xmlPath)).AbsoluteUri);
+            return task;
         }
 
         public void Dispose()
