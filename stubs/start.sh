@@ -8,7 +8,7 @@ export SAISIEFRAIS_SERVER_URL="${SAISIEFRAIS_SERVER_URL:-http://127.0.0.1:5080}"
 export SAISIEFRAIS_SMTP_HOST="${SAISIEFRAIS_SMTP_HOST:-127.0.0.1}"
 export SAISIEFRAIS_SMTP_PORT="${SAISIEFRAIS_SMTP_PORT:-2525}"
 dotnet build "$root/SaisieFrais.sln" -nologo -v:q >&2
-dotnet "$root/stubs/Server/bin/Debug/net10.0/Server.dll" --port "${SAISIEFRAIS_SERVER_URL##*:}" </dev/null >&2 &
+dotnet "$root/stubs/Server/bin/Debug/net10.0/SaisieFrais.Server.dll" --port "${SAISIEFRAIS_SERVER_URL##*:}" </dev/null >&2 &
 server=$!
 /usr/bin/python3 -m aiosmtpd -n -l "$SAISIEFRAIS_SMTP_HOST:$SAISIEFRAIS_SMTP_PORT" </dev/null >&2 &
 mail=$!
