@@ -86,7 +86,7 @@ namespace SaisieFrais.Host
         {
             foreach (var p in Display.AllPages(App))
                 if (!p.IsPlatformEnabled) p.IsPlatformEnabled = true;
-            var chain = Display.Chain(App);
+            var chain = Display.Chain(App, true);
             if (chain.SequenceEqual(shownChain)) return;
             var old = shownChain;
             shownChain = chain;
@@ -102,8 +102,8 @@ namespace SaisieFrais.Host
             catch (Exception e) { Crashed(e); }
         }
 
-        /// <summary>Waits until the UI queue is empty and no HTTP request is in flight (or a dialog
-        /// waits for the person), stable for 150 ms; at most 20 s.</summary>
+        /// <summary>Waits until the UI queue is empty and no HTTP request is in flight nor the loading
+        /// overlay up (or a dialog waits for the person), stable for 150 ms; at most 20 s.</summary>
         void Settle()
         {
             var total = Stopwatch.StartNew();
@@ -111,10 +111,10 @@ namespace SaisieFrais.Host
             while (true)
             {
                 OnUi(SyncPages);
-                bool busy = !ui.Idle || (HttpWatch.InFlight > 0 && dialogs.Top == null);
+                bool busy = !ui.Idle || ((HttpWatch.InFlight > 0 || dialogs.Loading != null) && dialogs.Top == null);
                 if (busy) quiet.Restart();
                 if (quiet.ElapsedMilliseconds >= 150) break;
-                if (total.Elapsed > TimeSpan.FromSeconds(20)) { Report("still busy after 20 s (" + HttpWatch.InFlight + " HTTP request(s) in flight)"); break; }
+                if (total.Elapsed > TimeSpan.FromSeconds(20)) { Report("still busy after 20 s (" + HttpWatch.InFlight + " HTTP request(s) in flight" + (dialogs.Loading != null ? ", loading overlay up" : "") + ")"); break; }
                 Thread.Sleep(10);
             }
             if (armedFile != null && StandIn.NextPickedFile == null) { Report("file picker: picked " + armedFile); armedFile = null; }

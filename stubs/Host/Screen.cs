@@ -18,8 +18,9 @@ namespace SaisieFrais.Host
         public const int MaxRows = 30;
 
         /// <summary>Pages from the root to the one on screen: top modal, else MainPage, then
-        /// Flyout (menu open) or Detail, NavigationPage.CurrentPage, a carousel's current child.</summary>
-        public static List<Page> Chain(Application app)
+        /// Flyout (menu open) or Detail, NavigationPage.CurrentPage, a carousel's current child. For the
+        /// pages' lifecycle the open menu is a drawer over the Detail, which stays shown.</summary>
+        public static List<Page> Chain(Application app, bool lifecycle = false)
         {
             var chain = new List<Page>();
             Page p = app?.MainPage;
@@ -31,7 +32,7 @@ namespace SaisieFrais.Host
                 chain.Add(p);
                 p = p switch
                 {
-                    FlyoutPage f => f.IsPresented ? f.Flyout : f.Detail,
+                    FlyoutPage f => f.IsPresented && !lifecycle ? f.Flyout : f.Detail,
                     IPageContainer<Page> c => c.CurrentPage,
                     _ => null,
                 };

@@ -42,6 +42,13 @@ namespace SaisieFrais.Server
         /// <summary>Monday (midnight) from which the visits' day offsets count.</summary>
         public DateTime Monday => data.Monday;
 
+        /// <summary>A stored charge with all its fields (VAT, picture, document...) as JSON, null when
+        /// unknown: what the company would see of a posted charge.</summary>
+        public string StoredCharge(string index)
+        {
+            lock (gate) return data.StoredChargeJson(index);
+        }
+
         public void Start(int port)
         {
             if (listener != null) throw new InvalidOperationException("The server is already started.");

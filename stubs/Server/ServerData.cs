@@ -247,6 +247,12 @@ namespace SaisieFrais.Server
             return index;
         }
 
+        public string StoredChargeJson(string index)
+        {
+            StoredCharge c = FindCharge(index);
+            return c == null ? null : JsonConvert.SerializeObject(c);
+        }
+
         public string DeleteCharge(string index)
         {
             if (string.IsNullOrWhiteSpace(index)) return "#La référence de la dépense est absente de la requête.";

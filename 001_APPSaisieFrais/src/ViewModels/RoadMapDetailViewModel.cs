@@ -99,7 +99,7 @@ namespace APPSaisieFrais.ViewModels
                         // "Paris" give " 75001 Paris".
                         item.nameTown = " " + item.postcodeTown +" " + item.nameTown;
                         item.nameContact = item.nameContact + " " + item.firstNameContact + "\n " + item.numTelMobileContact;
-                        item.cMallNameCustomers = (string)Resources["ROADMAPDETAIL_MALL"] + item.cMallNameCustomers + "\n " + item.mallAccessCustomers + "\n " + item.cMallNameCustomers + "\n " + item.cMallnumMobileCustomers;
+                        item.cMallNameCustomers = (string)Resources["ROADMAPDETAIL_MALL"] + item.mallNameCustomers + "\n " + item.mallAccessCustomers + "\n " + item.cMallNameCustomers + "\n " + item.cMallnumMobileCustomers;
                         item.overallmessageServices = item.overallmessageServices;
                         item.nameCodeCustomers = (string)Resources["ROADMAPDETAIL_MAG_CODE"] + item.nameCodeCustomers;
                         item.stockplannedText = (string)Resources["ROADMAPDETAIL_STOCK"] + item.stockPlannedServices;

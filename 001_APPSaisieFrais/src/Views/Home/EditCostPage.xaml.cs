@@ -234,7 +234,7 @@ namespace APPSaisieFrais.Views.Home
                 charge.amount = decimal.Parse(totalttc.Text.Replace(",", "."), CultureInfo.InvariantCulture);
             }
 
-            String vatRate = selectedsubcat.Vat.ToString("0.00");
+            String vatRate = selectedsubcat.Vat.ToString("0.000");
             // The amount includes VAT, so dividing by (1 + rate) gives the net amount, and net
             // times rate gives the VAT. For example, 120.00 at a rate of 0.20 gives a net of 120 /
             // 1.20 = 100 and VAT of 20.
@@ -282,10 +282,15 @@ namespace APPSaisieFrais.Views.Home
                     pdfByte = ms.ToArray();
                     ms.Dispose();
                 }
-                // Only a document larger than 10 bytes is posted along with the charge.
+                // Only a document larger than 10 bytes is posted along with the charge; a smaller
+                // one is left out and the charge is posted without it.
                 if (pdfByte.Length > 10)
                 {
                     response = await WebServices.postChargesWithFile(charge, b, pdfByte, extension);
+                }
+                else
+                {
+                    response = await WebServices.postChargesWithFile(charge, b, null, null);
                 }
             }
             else

@@ -32,13 +32,13 @@ namespace APPSaisieFrais.Views.Home
                 this.listCosts.IsRefreshing = false;  
             });
             // When a registration is stored, adding is disabled from the 18th onward unless
-            // lastEditKm has the current month number; checked once, at construction.
+            // lastEditKm is in the current month (and year); checked once, at construction.
             if (!string.IsNullOrEmpty(Application.Current.Properties["registration"].ToString()))
             {
                 DateTime d1 = (DateTime)Application.Current.Properties["lastEditKm"];
                 if (DateTime.Today.Day > 17)
                 {
-                    if (d1.Month != DateTime.Today.Month)
+                    if (d1.Month != DateTime.Today.Month || d1.Year != DateTime.Today.Year)
                     {
                         this.btnAddCost.IsEnabled = false;
                     }

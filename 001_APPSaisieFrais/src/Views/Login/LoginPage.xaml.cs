@@ -140,7 +140,7 @@ namespace APPSaisieFrais.Views.Login
 
                 if (DateTime.Today.Day >= 10 && DateTime.Today.Day <= 17)
                 {
-                    if (retour.lastCarsKm.Month != DateTime.Today.Month)
+                    if (retour.lastCarsKm.Month != DateTime.Today.Month || retour.lastCarsKm.Year != DateTime.Today.Year)
                     {
                         EditKmPage editKmPage = new EditKmPage();
                         await Navigation.PushAsync(editKmPage);
