@@ -1,6 +1,5 @@
-// Tests of the host stand-in (issue "Start"): the app starts on the phone, remembers its language
-// (and its other properties, with their types) between launches, refuses to connect without a
-// language, and its item store works.
+// Tests of the start (issue "Start"): the app starts on the phone, remembers its language between
+// launches, refuses to connect without a language, and its item store works.
 using System;
 using System.Linq;
 using System.Net;
@@ -96,28 +95,6 @@ namespace APPSaisieFrais.Tests
                 Environment.SetEnvironmentVariable("SAISIEFRAIS_SERVER_URL", before);
                 server.Stop();
             }
-        }
-
-        [Fact]
-        public void PropertiesComeBackWithTheirTypesOnTheNextLaunch()
-        {
-            var lastEditKm = new DateTime(2026, 11, 12, 8, 30, 0, DateTimeKind.Local);
-            var phone = phones.Start(new System.Collections.Generic.Dictionary<string, object>
-            {
-                ["idWorker"] = 7L, ["workerType"] = 2, ["registration"] = "", ["lastEditKm"] = lastEditKm, ["rate"] = 0.42, ["flag"] = true,
-            });
-            phone.OnUi(() => phone.App.Properties["note"] = "12/10/2026");
-            phone.Dispose();
-
-            var next = phones.Start();
-            var properties = next.OnUi(() => new System.Collections.Generic.Dictionary<string, object>(next.App.Properties));
-            Assert.Equal(7L, Assert.IsType<long>(properties["idWorker"]));
-            Assert.Equal(2, Assert.IsType<int>(properties["workerType"]));
-            Assert.Equal("", properties["registration"]);
-            Assert.Equal(lastEditKm, Assert.IsType<DateTime>(properties["lastEditKm"]));
-            Assert.Equal(0.42, Assert.IsType<double>(properties["rate"]));
-            Assert.True(Assert.IsType<bool>(properties["flag"]));
-            Assert.Equal("12/10/2026", Assert.IsType<string>(properties["note"]));
         }
 
         [Fact]

@@ -1,18 +1,19 @@
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
+using System.Threading.Tasks;
 using APPSaisieFrais.Services;
 using Xunit;
 
 public class OcrTests
 {
     [Fact]
-    public void OcrEngineReadsTotalDateAndTimeOfADrawnReceipt()
+    public async Task OcrEngineReadsTotalDateAndTimeOfADrawnReceipt()
     {
         string path = Path.Combine(Path.GetTempPath(), "receipt-" + Path.GetRandomFileName() + ".png");
         DrawReceipt(path, "BOULANGERIE DUPONT", "Date: 10/12/2026 12:34", "TOTAL TTC 23,40 EUR");
 
-        var xml = OcrEngine.Main(path).GetAwaiter().GetResult();
+        var xml = await OcrEngine.Main(path);
 
         Assert.Equal("23.40", xml.GetElementsByTagName("total").Item(0).InnerText);
         Assert.Equal("2026-12-10", xml.GetElementsByTagName("date").Item(0).InnerText);
