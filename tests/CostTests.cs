@@ -295,10 +295,8 @@ namespace APPSaisieFrais.Tests
         public static Phone SignIn(PhoneFixture phones, string login, string language = "FR")
         {
             string lang = language.ToLowerInvariant();
-            var phone = phones.Start(new Dictionary<string, object> { ["language"] = language });
-            phone.Run("type tbxId " + login);
-            phone.Run("type tbxMDP secret");
-            var screen = phone.Run("tap " + PhoneFixture.Text(lang, "LOGIN_CONNECTION"));
+            var phone = phones.SignIn(login, language);
+            var screen = phone.Screen();
             // from the 10th to the 17th, a stale odometer reading opens the odometer page with a notice
             if (screen.Contains(PhoneFixture.Text(lang, "LOGIN_CAR_MILEAGE_TODO"))) phone.Run("ok");
             Assert.True(phone.OnUi(() => phone.App.Properties.ContainsKey("idWorker")), screen);

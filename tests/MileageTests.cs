@@ -30,7 +30,7 @@ namespace APPSaisieFrais.Tests
 
         Phone OpenMileageCost()
         {
-            var phone = SignIn(phones, "lmartin");
+            var phone = phones.SignIn("lmartin");
             phone.Run("tap " + T("MENU_MILEAGECOST"));
             return phone;
         }
@@ -38,7 +38,7 @@ namespace APPSaisieFrais.Tests
         /// <summary>The car mileage page, whichever way the sign-in brings the worker there today.</summary>
         Phone OpenCarMileage(string login)
         {
-            var phone = SignIn(phones, login);
+            var phone = phones.SignIn(login);
             if (phone.VisiblePage is EditKmPage) phone.Run("ok");
             else phone.Run("tap " + T("MENU_MILEAGE"));
             Assert.IsType<EditKmPage>(phone.VisiblePage);

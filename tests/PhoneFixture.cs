@@ -29,6 +29,17 @@ namespace APPSaisieFrais.Tests
             return phone;
         }
 
+        /// <summary>Launches the app with a stored language and signs in through the login page; the
+        /// screen after it is phone.Screen().</summary>
+        public Phone SignIn(string login, string language = "FR")
+        {
+            var phone = Start(new Dictionary<string, object> { ["language"] = language });
+            phone.Run("type tbxId " + login);
+            phone.Run("type tbxMDP secret");
+            phone.Run("tap " + Text(language.ToLowerInvariant(), "LOGIN_CONNECTION"));
+            return phone;
+        }
+
         /// <summary>The app's text for key in a language ("fr", "es", "it").</summary>
         public static string Text(string language, string key) =>
             AppResources.ResourceManager.GetString(key, language == "fr" ? CultureInfo.InvariantCulture : new CultureInfo(language));

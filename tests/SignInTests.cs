@@ -23,23 +23,13 @@ namespace APPSaisieFrais.Tests
 
         internal static bool MileageDays => DateTime.Today.Day >= 10 && DateTime.Today.Day <= 17;
 
-        /// <summary>Launches the app in French and signs in; the screen after it is phone.Screen().</summary>
-        internal static Phone SignIn(PhoneFixture phones, string login, string password = "secret")
-        {
-            var phone = phones.Start(new Dictionary<string, object> { ["language"] = "FR" });
-            phone.Run("type tbxId " + login);
-            phone.Run("type tbxMDP " + password);
-            phone.Run("tap " + T("LOGIN_CONNECTION"));
-            return phone;
-        }
-
         static object Property(Phone phone, string key) => phone.OnUi(() => phone.App.Properties.TryGetValue(key, out var v) ? v : null);
 
         [Fact]
         public void SigningInSavesTheWorkerOpensTheHomePageAndUnlocksTheMenu()
         {
             using var server = new ServerFixture();
-            var phone = SignIn(phones, "lmartin");
+            var phone = phones.SignIn("lmartin");
 
             var screen = phone.Screen();
             Assert.StartsWith("== HomePage", screen);
@@ -87,7 +77,7 @@ namespace APPSaisieFrais.Tests
         public void AnAppOlderThanTheServerAcceptsGetsTheUpdatePromptAndItsStoreLink()
         {
             using var server = new ServerFixture(d => d.Replace("\"minAppVersion\": \"1.0.0\"", "\"minAppVersion\": \"2.0.0\""));
-            var phone = SignIn(phones, "jdupont");
+            var phone = phones.SignIn("jdupont");
 
             Assert.Contains(string.Format(T("LBL_BAD_VERSION"), "2.0.0"), phone.Screen());
             phone.Run("ok");
@@ -104,7 +94,7 @@ namespace APPSaisieFrais.Tests
         public void SigningInWithoutTheServerShowsTheNetworkAlert()
         {
             Environment.SetEnvironmentVariable("SAISIEFRAIS_SERVER_URL", "http://127.0.0.1:" + ServerFixture.FreePort());
-            var phone = SignIn(phones, "jdupont");
+            var phone = phones.SignIn("jdupont");
 
             var screen = phone.Screen();
             Assert.Contains($"\"{T("LBL_ERROR")}\": {T("LOGIN_NETWORK_FAIL")}", screen);
@@ -117,7 +107,7 @@ namespace APPSaisieFrais.Tests
         public void AWorkerWithoutThisMonthsReadingGetsTheCarMileagePageFromThe10thToThe17th()
         {
             using var server = new ServerFixture();
-            var phone = SignIn(phones, "jdupont"); // reading 40 days ago
+            var phone = phones.SignIn("jdupont"); // reading 40 days ago
 
             var screen = phone.Screen();
             Assert.DoesNotContain("[stack", screen);
@@ -134,7 +124,7 @@ namespace APPSaisieFrais.Tests
         public void AReadingFromThisMonthLastYearIsNotThisMonths()
         {
             using var server = new ServerFixture(d => d.Replace("\"lastCarsKmDaysAgo\": 40", "\"lastCarsKmDaysAgo\": 365"));
-            var phone = SignIn(phones, "jdupont");
+            var phone = phones.SignIn("jdupont");
 
             Assert.StartsWith(MileageDays ? "== EditKmPage" : "== HomePage", phone.Screen());
         }
@@ -172,7 +162,7 @@ namespace APPSaisieFrais.Tests
         public void EachHomeButtonAndMenuEntryOpensItsPage()
         {
             using var server = new ServerFixture();
-            var phone = SignIn(phones, "lmartin");
+            var phone = phones.SignIn("lmartin");
             var pages = new[]
             {
                 ("MENU_CHARGE", nameof(ListCostPage)), ("MENU_MILEAGECOST", nameof(Views.Charge.EditCostMileagePage)),
@@ -198,7 +188,7 @@ namespace APPSaisieFrais.Tests
         public void WithoutRegistrationNeitherHomeNorMenuOffersCarMileage()
         {
             using var server = new ServerFixture();
-            var phone = SignIn(phones, "sbernard");
+            var phone = phones.SignIn("sbernard");
 
             var screen = phone.Screen();
             Assert.StartsWith("== HomePage", screen);
