@@ -52,11 +52,11 @@ namespace APPSaisieFrais.Tests
             var phone = OpenMileageCost();
 
             var screen = phone.Screen();
-            Assert.Contains("Picker country: (none: " + T("EDITCOSTPAGE_LBLCOUNTRY") + ") (of France, Espagne, Italie)", screen);
+            Assert.Contains("Picker country: France (of France, Espagne, Italie)", screen); // the company's country
             Assert.Contains("Picker subCategory: " + T("MILEAGE_LBLCATEGORY"), screen);
-            phone.Run("pick country Italie");
-            Assert.Contains("totalttc: \"36\"", phone.Run("type numberKms 120")); // 0.3 × 120
-            Assert.Contains("totalttc: \"60\"", phone.Run("pick country France")); // 0.5 × 120
+            Assert.Contains("totalttc: \"60\"", phone.Run("type numberKms 120")); // 0.5 × 120
+            Assert.Contains("totalttc: \"36\"", phone.Run("pick country Italie")); // 0.3 × 120
+            Assert.Contains("totalttc: \"60\"", phone.Run("pick country France"));
             phone.Run("type edtCommentaire Client Reims");
 
             Assert.Contains($"\"{T("LBL_SUCCESS")}\": {T("EDITCOSTPAGE_SUCCESS")}", phone.Run("tap " + T("BTN_ACCEPT")));
@@ -83,7 +83,6 @@ namespace APPSaisieFrais.Tests
         {
             using var server = new ServerFixture();
             var phone = OpenMileageCost();
-            phone.Run("pick country France");
 
             Assert.Contains(T("EDITCOSTPAGE_ERRINCOMPLETE"), phone.Run("tap " + T("BTN_ACCEPT")));
             phone.Run("ok");

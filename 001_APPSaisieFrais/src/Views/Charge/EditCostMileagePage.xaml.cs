@@ -142,8 +142,8 @@ namespace APPSaisieFrais.Views.Charge
             // The date defaults to today.
             dateCost.Date = DateTime.Today;
 
-            // Sélectionne le pays de l'user dans le picker.
-            country.SelectedItem = viewModel.Countries.FirstOrDefault(country => country.name.Equals(SelectCountry.SelectCountryByCompany()));
+            // Sélectionne le pays de l'user dans le picker, une fois les pays chargés.
+            viewModel.Countries.CollectionChanged += (sender, e) => country.SelectedItem = viewModel.Countries.FirstOrDefault(country => country.name.Equals(SelectCountry.SelectCountryByCompany()));
         }
 
         private void reset_ui()
