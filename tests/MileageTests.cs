@@ -186,7 +186,7 @@ namespace APPSaisieFrais.Tests
 
         /// <summary>Debian's aiosmtpd on a free port, the app's mail settings pointed at it; it prints
         /// each message it receives.</summary>
-        sealed class MailServer : IDisposable
+        internal sealed class MailServer : IDisposable
         {
             readonly Process process;
             readonly StringBuilder output = new StringBuilder();

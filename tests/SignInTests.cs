@@ -148,8 +148,10 @@ namespace APPSaisieFrais.Tests
             finally { listener.Stop(); }
 
             using var server = new ServerFixture();
+            using var mail = new MileageTests.MailServer();
             phone.Run("tap " + T("LOGIN_FORGOTPWD"));
-            Assert.Contains($"\"{T("BTN_INFO")}\": Un e-mail pour choisir un nouveau mot de passe a été envoyé à l'adresse du compte jdupont.", phone.Run("ok"));
+            Assert.Contains($"\"{T("BTN_INFO")}\": Un e-mail pour choisir un nouveau mot de passe a été envoyé à l'adresse du compte jdupont : jean.dupont@example.test.", phone.Run("ok"));
+            Assert.Equal("jean.dupont@example.test", mail.Received().to);
             phone.Run("ok");
             phone.Run("type tbxId inconnu");
             phone.Run("tap " + T("LOGIN_FORGOTPWD"));

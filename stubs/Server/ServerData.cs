@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Net.Mail;
 using APPSaisieFrais.Models;
 using LIBSaisieFrais.Models;
 using Newtonsoft.Json;
@@ -293,7 +294,18 @@ namespace SaisieFrais.Server
         {
             Worker w = FindWorker(login);
             if (w == null) return "#Identifiant inconnu.";
-            return "Un e-mail pour choisir un nouveau mot de passe a été envoyé à l'adresse du compte " + w.Login + ".";
+            try
+            {
+                // The reset mail goes through the mail server of the app's own settings.
+                using (var smtp = new SmtpClient(Environment.GetEnvironmentVariable("SAISIEFRAIS_SMTP_HOST") ?? "127.0.0.1", int.Parse(Environment.GetEnvironmentVariable("SAISIEFRAIS_SMTP_PORT") ?? "2525")))
+                    smtp.Send("saisie-frais@example.com", w.Email, "Réinitialisation du mot de passe",
+                        "Bonjour " + w.Firstname + " " + w.Name + ",\n\nUn nouveau mot de passe a été demandé pour le compte " + w.Login + ". Répondez à ce message pour le choisir.");
+            }
+            catch (SmtpException e)
+            {
+                return "#L'e-mail de réinitialisation n'a pas pu être envoyé : " + e.Message;
+            }
+            return "Un e-mail pour choisir un nouveau mot de passe a été envoyé à l'adresse du compte " + w.Login + " : " + w.Email + ".";
         }
 
         public string UpdateMileage(long idWorker, long mileage, string registration)
