@@ -55,16 +55,12 @@ namespace Abbyy.CloudSdk.V2.Client.Models.Enums
 {
     public enum ReceiptRecognizingCountry
     {
-        France,
-        Spain,
-        Italy
+        France
     }
 
     public enum ImageSource
     {
-        Auto,
-        Photo,
-        Scanner
+        Photo
     }
 }
 

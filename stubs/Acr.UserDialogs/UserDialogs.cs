@@ -7,9 +7,7 @@ namespace Acr.UserDialogs
     public enum MaskType
     {
         None,
-        Clear,
-        Black,
-        Gradient
+        Black
     }
 
     public interface IUserDialogs

@@ -1,5 +1,5 @@
 // Stand-in for the phone's dialog windows: the dialogs library's alerts, confirms and loading overlay,
-// and the forms toolkit's page alerts / action sheets. A dialog stays on screen until the person
+// and the forms toolkit's page alerts. A dialog stays on screen until the person
 // answers it with "ok" or "cancel"; the newest dialog is on top.
 using System;
 using System.Collections.Generic;
@@ -15,8 +15,8 @@ namespace SaisieFrais.Host
         public string Kind, Title, Message;
         public string[] Buttons;
         public bool HasCancel;
-        /// <summary>Called with the button chosen: null = ok (first button), or a button text; cancel = false.</summary>
-        internal Action<bool, string> Answer;
+        /// <summary>Called with the answer: ok = true, cancel = false.</summary>
+        internal Action<bool> Answer;
 
         public override string ToString() =>
             $"{Kind} \"{Title}\": {Message} {string.Join(" ", Buttons.Select(b => "[" + b + "]"))}";
@@ -39,18 +39,14 @@ namespace SaisieFrais.Host
         }
 
         /// <summary>Answers the top dialog; returns an error text or null.</summary>
-        public string Answer(bool ok, string button)
+        public string Answer(bool ok)
         {
             Dialog d = Top;
             if (d == null) return "no dialog is waiting for an answer";
             if (!ok && !d.HasCancel) return "this dialog has no cancel button (answer: ok)";
-            if (button != null && !d.Buttons.Contains(button, StringComparer.OrdinalIgnoreCase))
-                return "this dialog has no button [" + button + "]";
-            if (button != null && d.HasCancel && d.Buttons.Length > 1 && d.Kind != "action sheet" && string.Equals(button, d.Buttons[^1], StringComparison.OrdinalIgnoreCase))
-                (ok, button) = (false, null);
             lock (open) open.Remove(d);
-            report(d.Kind + " answered " + (ok ? "ok" + (button == null ? "" : " [" + button + "]") : "cancel"), null);
-            d.Answer(ok, button);
+            report(d.Kind + " answered " + (ok ? "ok" : "cancel"), null);
+            d.Answer(ok);
             return null;
         }
 
@@ -58,7 +54,7 @@ namespace SaisieFrais.Host
         {
             var tcs = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
             var buttons = cancelText == null ? new[] { okText } : new[] { okText, cancelText };
-            Show(new Dialog { Kind = kind, Title = title, Message = message, Buttons = buttons, HasCancel = cancelText != null, Answer = (ok, _) => tcs.TrySetResult(ok) });
+            Show(new Dialog { Kind = kind, Title = title, Message = message, Buttons = buttons, HasCancel = cancelText != null, Answer = ok => tcs.TrySetResult(ok) });
             return tcs.Task;
         }
 
@@ -87,19 +83,7 @@ namespace SaisieFrais.Host
         {
             Kind = "page alert", Title = a.Title, Message = a.Message,
             Buttons = a.Accept == null ? new[] { a.Cancel } : new[] { a.Accept, a.Cancel },
-            HasCancel = a.Accept != null, Answer = (ok, _) => a.SetResult(ok),
+            HasCancel = a.Accept != null, Answer = a.SetResult,
         });
-
-        /// <summary>Page.DisplayActionSheet: "ok BUTTON" picks a button (plain ok: the first), cancel its cancel.</summary>
-        public void PageActionSheet(ActionSheetArguments a)
-        {
-            var buttons = (a.Destruction == null ? Array.Empty<string>() : new[] { a.Destruction }).Concat(a.Buttons ?? Array.Empty<string>()).ToArray();
-            Show(new Dialog
-            {
-                Kind = "action sheet", Title = a.Title, Message = "", HasCancel = true,
-                Buttons = a.Cancel == null ? buttons : buttons.Append(a.Cancel).ToArray(),
-                Answer = (ok, button) => a.SetResult(ok ? button ?? buttons.FirstOrDefault() : a.Cancel),
-            });
-        }
     }
 }

@@ -15,7 +15,6 @@ using Plugin.Media.Abstractions;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
-using Switch = Xamarin.Forms.Switch;
 
 namespace SaisieFrais.Host
 {
@@ -48,7 +47,6 @@ namespace SaisieFrais.Host
             UserDialogs.Instance = dialogs;
             CrossMedia.Current = new HostCamera(Report);
             MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, (_, a) => dialogs.PageAlert(a));
-            MessagingCenter.Subscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName, (_, a) => dialogs.PageActionSheet(a));
             StandIn.Reported += OnStandIn;
             OnUi(() =>
             {
@@ -161,15 +159,14 @@ namespace SaisieFrais.Host
                     if (!TimeSpan.TryParseExact(arg, "hh\\:mm", CultureInfo.InvariantCulture, out var time)) return "time wants HH:mm";
                     return OnUi(() => Input<TimePicker>(name, "TimePicker", t => t.Time = time));
                 case "check":
-                    return OnUi(() => Shown().Any(s => s.View is Switch && s.Name == name)
-                        ? Input<Switch>(name, "Switch", s => s.IsToggled = !s.IsToggled) : Input<CheckBox>(name, "CheckBox", c => c.IsChecked = !c.IsChecked));
+                    return OnUi(() => Input<CheckBox>(name, "CheckBox", c => c.IsChecked = !c.IsChecked));
                 case "row": return OnUi(() => Row(rest));
                 case "refresh": return OnUi(() => Refresh(rest));
                 case "swipe": return OnUi(() => Swipe(rest));
                 case "menu": return OnUi(Menu);
                 case "back": return OnUi(Back);
-                case "ok": return OnUi(() => dialogs.Answer(true, rest == "" ? null : Unquote(rest)));
-                case "cancel": return OnUi(() => dialogs.Answer(false, null));
+                case "ok": return OnUi(() => dialogs.Answer(true));
+                case "cancel": return OnUi(() => dialogs.Answer(false));
                 case "photo":
                 case "camera":
                     if (CrossMedia.Current is not FileCamera camera) return "the camera stand-in is not in place";
@@ -317,20 +314,13 @@ namespace SaisieFrais.Host
 
         string Swipe(string where)
         {
-            var multi = Display.Visible(Display.Chain(App));
-            IList<Page> children = multi switch
-            {
-                CarouselPage c => c.Children.Cast<Page>().ToList(),
-                TabbedPage t => t.Children.ToList(),
-                _ => null,
-            };
-            if (children == null) return "the page on screen does not swipe (not a carousel)";
-            int at = children.IndexOf(((IPageContainer<Page>)multi).CurrentPage);
+            if (Display.Visible(Display.Chain(App)) is not CarouselPage carousel) return "the page on screen does not swipe (not a carousel)";
+            var children = carousel.Children;
+            int at = children.IndexOf(carousel.CurrentPage);
             int to = where switch { "left" => at + 1, "right" => at - 1, _ => int.TryParse(where, out var n) ? n - 1 : -2 };
             if (to == -2) return "swipe left|right|N (N from 1)";
             if (to < 0 || to >= children.Count) return $"no page there (page {at + 1} of {children.Count})";
-            if (multi is CarouselPage cp) cp.CurrentPage = (ContentPage)children[to];
-            else ((TabbedPage)multi).CurrentPage = children[to];
+            carousel.CurrentPage = children[to];
             return null;
         }
 
@@ -345,12 +335,6 @@ namespace SaisieFrais.Host
         string Back()
         {
             var root = App.MainPage;
-            var modals = root.Navigation.ModalStack;
-            if (modals.Count > 0)
-            {
-                if (!modals[^1].SendBackButtonPressed()) root.Navigation.PopModalAsync();
-                return null;
-            }
             if (root is FlyoutPage f && f.IsPresented && !f.ShouldShowSplitMode)
             {
                 f.IsPresented = false; // the drawer closes first, as on a phone
@@ -437,7 +421,6 @@ namespace SaisieFrais.Host
             }
             catch (Exception e) { Report("while going to sleep: " + Describe(e)); }
             MessagingCenter.Unsubscribe<Page, AlertArguments>(this, Page.AlertSignalName);
-            MessagingCenter.Unsubscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName);
             StandIn.Reported -= OnStandIn;
             ui.Dispose();
         }

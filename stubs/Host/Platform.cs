@@ -92,20 +92,26 @@ namespace SaisieFrais.Host
         }
     }
 
-    /// <summary>Counts HTTP requests in flight, from the runtime's HttpClient diagnostic events.</summary>
+    /// <summary>Counts HTTP requests in flight, from the runtime's HttpClient diagnostic events; a
+    /// request counts until its response's content has been read.</summary>
     static class HttpWatch
     {
-        static int inFlight, started;
+        static int inFlight;
         public static int InFlight => Volatile.Read(ref inFlight);
-        public static int Started => Volatile.Read(ref started);
 
         public static void Install() => DiagnosticListener.AllListeners.Subscribe(new Observer<DiagnosticListener>(listener =>
         {
             if (listener.Name == "HttpHandlerDiagnosticListener")
                 listener.Subscribe(new Observer<KeyValuePair<string, object>>(e =>
                 {
-                    if (e.Key == "System.Net.Http.HttpRequestOut.Start") { Interlocked.Increment(ref inFlight); Interlocked.Increment(ref started); }
-                    else if (e.Key == "System.Net.Http.HttpRequestOut.Stop") Interlocked.Decrement(ref inFlight);
+                    if (e.Key == "System.Net.Http.HttpRequestOut.Stop")
+                    {
+                        // Stop comes with the headers: the content is buffered here, before the app reads it.
+                        try { (e.Value.GetType().GetProperty("Response")?.GetValue(e.Value) as HttpResponseMessage)?.Content?.LoadIntoBufferAsync().Wait(); }
+                        catch (AggregateException) { } // the app's own read meets the same error
+                        Interlocked.Decrement(ref inFlight);
+                    }
+                    else if (e.Key == "System.Net.Http.HttpRequestOut.Start") Interlocked.Increment(ref inFlight);
                 }), (name, _, _) => name.StartsWith("System.Net.Http.HttpRequestOut", StringComparison.Ordinal));
         }));
 

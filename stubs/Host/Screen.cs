@@ -17,16 +17,13 @@ namespace SaisieFrais.Host
     {
         public const int MaxRows = 30;
 
-        /// <summary>Pages from the root to the one on screen: top modal, else MainPage, then
+        /// <summary>Pages from the root to the one on screen: MainPage, then
         /// Flyout (menu open) or Detail, NavigationPage.CurrentPage, a carousel's current child. For the
         /// pages' lifecycle the open menu is a drawer over the Detail, which stays shown.</summary>
         public static List<Page> Chain(Application app, bool lifecycle = false)
         {
             var chain = new List<Page>();
             Page p = app?.MainPage;
-            if (p == null) return chain;
-            var modals = p.Navigation.ModalStack;
-            if (modals.Count > 0) p = modals[modals.Count - 1];
             while (p != null && !chain.Contains(p))
             {
                 chain.Add(p);
@@ -40,16 +37,15 @@ namespace SaisieFrais.Host
             return chain;
         }
 
-        /// <summary>The visible page: a carousel or tabbed page counts itself, else the leaf.</summary>
+        /// <summary>The visible page: a carousel counts itself, else the leaf.</summary>
         public static Page Visible(List<Page> chain) =>
-            chain.FirstOrDefault(p => p is MultiPage<ContentPage> || p is MultiPage<Page>) ?? chain.LastOrDefault();
+            chain.FirstOrDefault(p => p is CarouselPage) ?? chain.LastOrDefault();
 
         public static IEnumerable<Page> AllPages(Application app)
         {
             var stack = new Stack<Page>();
             if (app?.MainPage == null) yield break;
             stack.Push(app.MainPage);
-            foreach (var m in app.MainPage.Navigation.ModalStack) stack.Push(m);
             var seen = new HashSet<Page>();
             while (stack.Count > 0)
             {
@@ -113,7 +109,7 @@ namespace SaisieFrais.Host
 
         public static string Text(Element e) => e switch
         {
-            Label l => One(l.FormattedText?.ToString() ?? l.Text),
+            Label l => One(l.Text),
             Button b => One(b.Text),
             Entry en => en.Text,
             Editor ed => ed.Text,
@@ -124,7 +120,6 @@ namespace SaisieFrais.Host
         {
             null => "no source",
             FileImageSource f => "source file " + f.File,
-            UriImageSource u => "source uri " + u.Uri,
             StreamImageSource => "source stream",
             _ => "source " + s.GetType().Name,
         };
@@ -160,12 +155,8 @@ namespace SaisieFrais.Host
                     return $"TimePicker{n}: {t.Time:hh\\:mm}{off}";
                 case CheckBox c:
                     return $"CheckBox{n}: [{(c.IsChecked ? "x" : " ")}]{off}";
-                case Switch s:
-                    return $"Switch{n}: {(s.IsToggled ? "on" : "off")}{off}";
                 case Image i:
                     return $"Image{n}: ({Source(i.Source)}){tap}";
-                case ActivityIndicator a:
-                    return a.IsRunning ? $"ActivityIndicator{n}: running" : null;
                 case BoxView:
                     return null;
                 case ListView:
@@ -183,7 +174,7 @@ namespace SaisieFrais.Host
             for (int i = 0; i < items.Count; i++)
             {
                 Cell cell = null;
-                try { cell = lv.IsGroupingEnabled ? null : lv.TemplatedItems[i]; } catch (Exception) { }
+                try { cell = lv.TemplatedItems[i]; } catch (Exception) { }
                 rows.Add((items[i], cell));
             }
             return rows;

@@ -54,14 +54,8 @@ namespace SaisieFrais.Server
                 });
             }
 
-            byte[][] palette =
-            {
-                PngImage.Checker(0x33, 0x66, 0xCC, 0xFF, 0xFF, 0xFF),
-                PngImage.Checker(0xCC, 0x33, 0x33, 0xFF, 0xFF, 0xFF),
-                PngImage.Checker(0x33, 0x99, 0x33, 0xFF, 0xFF, 0xFF),
-                PngImage.Checker(0xEE, 0xAA, 0x22, 0x22, 0x22, 0x22),
-            };
-            int n = 0;
+            // The seed charges' receipt picture, a small file beside the server.
+            byte[] picture = File.ReadAllBytes(Path.Combine(AppContext.BaseDirectory, "receipt.png"));
             foreach (SeedCharge c in seed.charges)
             {
                 charges.Add(new StoredCharge
@@ -77,7 +71,7 @@ namespace SaisieFrais.Server
                     Description = c.description,
                     Overnight = c.overnight,
                     Status = c.status,
-                    Picture = palette[n++ % palette.Length],
+                    Picture = picture,
                     PictureExtension = ".png",
                     NbWorker = 1,
                 });

@@ -70,10 +70,9 @@ namespace Xamarin.Essentials
 
     public class FilePickerFileType
     {
-        readonly IDictionary<DevicePlatform, IEnumerable<string>> fileTypes;
-
-        public FilePickerFileType(IDictionary<DevicePlatform, IEnumerable<string>> fileTypes) =>
-            this.fileTypes = fileTypes;
+        public FilePickerFileType(IDictionary<DevicePlatform, IEnumerable<string>> fileTypes)
+        {
+        }
     }
 
     public struct DevicePlatform : IEquatable<DevicePlatform>
@@ -89,7 +88,5 @@ namespace Xamarin.Essentials
         public override bool Equals(object obj) => obj is DevicePlatform other && Equals(other);
 
         public override int GetHashCode() => devicePlatform == null ? 0 : devicePlatform.GetHashCode();
-
-        public override string ToString() => devicePlatform ?? string.Empty;
     }
 }

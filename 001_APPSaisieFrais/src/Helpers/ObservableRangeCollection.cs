@@ -1,7 +1,7 @@
 namespace APPSaisieFrais.Helpers
 {
     /// <summary>
-    /// The served MvvmHelpers collection (AddRange, ReplaceRange with one reset notification).
+    /// An observable collection whose AddRange and ReplaceRange raise one reset notification.
     /// </summary>
     public class ObservableRangeCollection<T> : MvvmHelpers.ObservableRangeCollection<T>
     {

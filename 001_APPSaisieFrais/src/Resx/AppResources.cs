@@ -1,4 +1,3 @@
-using System.Globalization;
 using System.Resources;
 
 namespace APPSaisieFrais.Resx
@@ -10,10 +9,8 @@ namespace APPSaisieFrais.Resx
     {
         public static ResourceManager ResourceManager { get; } = new ResourceManager("APPSaisieFrais.Resx.AppResources", typeof(AppResources).Assembly);
 
-        public static CultureInfo Culture { get; set; }
+        public static string APP_VERSION => ResourceManager.GetString("APP_VERSION");
 
-        public static string APP_VERSION => ResourceManager.GetString("APP_VERSION", Culture);
-
-        public static string MAIL_BAD_VEHICLE => ResourceManager.GetString("MAIL_BAD_VEHICLE", Culture);
+        public static string MAIL_BAD_VEHICLE => ResourceManager.GetString("MAIL_BAD_VEHICLE");
     }
 }

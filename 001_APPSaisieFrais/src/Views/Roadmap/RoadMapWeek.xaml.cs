@@ -21,7 +21,7 @@ namespace APPSaisieFrais.Views.Roadmap
         private ToolbarItem titleThree;
         private ListView CurrentWeeksThree;
 
-        // Each week's day cell, written in the .8 piece.
+        // Each week's day cell, built by p.LoadDataTemplate.
         private readonly Func<object> LoadCurrentWeeksTemplate = new p().LoadDataTemplate;
         private readonly Func<object> LoadCurrentWeeksOneTemplate = new p().LoadDataTemplate;
         private readonly Func<object> LoadCurrentWeeksTwoTemplate = new p().LoadDataTemplate;
