@@ -3,12 +3,14 @@
 // home page buttons and side menu entries.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using APPSaisieFrais.Views.Home;
 using APPSaisieFrais.Views.Login;
 using APPSaisieFrais.Views.Menu;
 using SaisieFrais.Host;
+using Xamarin.Forms;
 using Xunit;
 
 namespace APPSaisieFrais.Tests
@@ -47,6 +49,11 @@ namespace APPSaisieFrais.Tests
             screen = phone.Run("menu");
             Assert.StartsWith("== MenuPage", screen);
             Assert.Contains("LblName: Martin Laure", screen);
+
+            // the password is kept in the phone's secure storage, not in the app's properties
+            phone.Dispose();
+            Assert.DoesNotContain("secret", File.ReadAllText(phones.PropertiesFile));
+            Assert.Contains("Entry tbxMDP: \"••••••\"", phones.Start().Screen());
         }
 
         [Fact]
@@ -199,6 +206,11 @@ namespace APPSaisieFrais.Tests
             screen = phone.Run("menu");
             Assert.Contains("ListViewMenu: 4 rows", screen);
             Assert.DoesNotContain(T("MENU_MILEAGE"), screen);
+
+            // properties with no registration stored at all: the pages open as the menu does
+            phone = phones.Start(new Dictionary<string, object> { ["language"] = "FR" });
+            Assert.True(phone.OnUi(() => new HomePage().FindByName<Button>("btnKM").IsVisible));
+            Assert.True(phone.OnUi(() => new ListCostPage().FindByName<ToolbarItem>("btnAddCost").IsEnabled));
         }
     }
 }

@@ -43,6 +43,7 @@ namespace SaisieFrais.Host
             HostPlatformServices.Ui = ui;
             HostPlatformServices.Report = t => Report(t);
             PropertiesFile.Path = PropertiesPath;
+            StandIn.SecureStorageFile = PropertiesPath + ".keystore";
             dialogs = new HostDialogs(Report);
             UserDialogs.Instance = dialogs;
             CrossMedia.Current = new HostCamera(Report);

@@ -1,5 +1,6 @@
 // Stand-in for the device platform behind the helper library: what a phone would show (opened
-// file, browser, dialer) is reported here, and the file a person would pick is named here.
+// file, browser, dialer) is reported here, and the file a person would pick and the file that
+// stands in for the phone's keystore are named here.
 using System;
 
 namespace Xamarin.Essentials
@@ -13,6 +14,9 @@ namespace Xamarin.Essentials
         /// <summary>Full path the next FilePicker.PickAsync returns (then cleared); null means the
         /// person cancels the pick.</summary>
         public static string NextPickedFile { get; set; }
+
+        /// <summary>File that SecureStorage keeps its values in.</summary>
+        public static string SecureStorageFile { get; set; }
 
         internal static void Report(string text) => Reported?.Invoke(text);
     }

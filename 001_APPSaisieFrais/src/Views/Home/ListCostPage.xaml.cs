@@ -33,7 +33,7 @@ namespace APPSaisieFrais.Views.Home
             });
             // When a registration is stored, adding is disabled from the 18th onward unless
             // lastEditKm is in the current month (and year); checked once, at construction.
-            if (!string.IsNullOrEmpty(Application.Current.Properties["registration"].ToString()))
+            if (Application.Current.Properties.ContainsKey("registration") && !string.IsNullOrEmpty(Application.Current.Properties["registration"].ToString()))
             {
                 DateTime d1 = (DateTime)Application.Current.Properties["lastEditKm"];
                 if (DateTime.Today.Day > 17)
@@ -124,6 +124,7 @@ namespace APPSaisieFrais.Views.Home
                     orignalImage.Save(outputStream, jpegEncoder, encoderParameters);
                     res = outputStream.ToArray();
                 }
+                orignalImage.Dispose();
             }
             return res;
         }

@@ -55,6 +55,7 @@ namespace APPSaisieFrais.Views.Login
             {
                 return;
             }
+            this.busy = true;
 
             UserDialogs.Instance.ShowLoading(viewModel.Resources["LBL_LOADING"], MaskType.Black);
 
@@ -66,6 +67,7 @@ namespace APPSaisieFrais.Views.Login
             {
                 await DisplayAlert(viewModel.Resources["LOGIN_CONNECTIONLABEL"], viewModel.Resources["LOGIN_FAIL"], viewModel.Resources["BTN_ACCEPT"]);
                 UserDialogs.Instance.HideLoading();
+                this.busy = false;
                 return;
             }
 
@@ -75,6 +77,7 @@ namespace APPSaisieFrais.Views.Login
             {
                 UserDialogs.Instance.HideLoading();
                 await UserDialogs.Instance.AlertAsync(viewModel.Resources["LOGIN_NETWORK_FAIL"], viewModel.Resources["LBL_ERROR"], viewModel.Resources["BTN_ACCEPT"]);
+                this.busy = false;
                 return;
             }
 
@@ -86,6 +89,7 @@ namespace APPSaisieFrais.Views.Login
 			{
 				UserDialogs.Instance.HideLoading();
 				await UserDialogs.Instance.AlertAsync(retour.message.Replace("#", ""), viewModel.Resources["LBL_ERROR"]);
+				this.busy = false;
 				return;
 			}
 
@@ -103,6 +107,7 @@ namespace APPSaisieFrais.Views.Login
 					}
                 }
 
+				this.busy = false;
 				return;
 			}
 
@@ -113,7 +118,8 @@ namespace APPSaisieFrais.Views.Login
             //Sauvegarde propriétés applicatives
             Application.Current.Properties["idWorker"] = retour.idWorker;
 			Application.Current.Properties["login"] = login;
-			Application.Current.Properties["pwd"] = pwd;
+			Application.Current.Properties.Remove("pwd");
+			await SecureStorage.SetAsync("pwd", pwd);
             Application.Current.Properties["name"] = retour.name + " " + retour.firstname;
             Application.Current.Properties["workerType"] = retour.idEnumWorkerType;
             Application.Current.Properties["idCompany"] = retour.idCompany;
@@ -199,7 +205,7 @@ namespace APPSaisieFrais.Views.Login
             if (Application.Current.Properties.ContainsKey("login"))
             {
                 tbxId.Text = Application.Current.Properties["login"].ToString();
-                tbxMDP.Text = Application.Current.Properties["pwd"].ToString();
+                tbxMDP.Text = SecureStorage.GetAsync("pwd").GetAwaiter().GetResult();
             }
         }
 

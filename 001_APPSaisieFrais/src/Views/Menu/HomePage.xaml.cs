@@ -17,10 +17,9 @@ namespace APPSaisieFrais.Views.Menu
             // InitializeComponent.
             InitializeComponent();
 
-            // Properties["registration"] throws KeyNotFoundException if the key was never stored,
-            // and ToString() fails on a null value, so this check hides the button only when the
-            // key is present with an empty value.
-            if (string.IsNullOrEmpty(Application.Current.Properties["registration"].ToString()))
+            // As in the menu, this check hides the button only when the key is present with an
+            // empty value; a missing key keeps it.
+            if (Application.Current.Properties.ContainsKey("registration") && string.IsNullOrEmpty(Application.Current.Properties["registration"].ToString()))
             {
                 btnKM.IsVisible = false;
             }
