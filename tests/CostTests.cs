@@ -5,8 +5,10 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Net.Http;
 using System.Text;
+using APPSaisieFrais.ViewModels;
 using APPSaisieFrais.Views.Home;
 using Newtonsoft.Json.Linq;
 using SaisieFrais.Host;
@@ -117,6 +119,12 @@ namespace APPSaisieFrais.Tests
             Assert.Equal(220, Width());
 
             Assert.Contains("== ListCostPage", phone.Run("back"));
+
+            // no server: the cost page says it could not load, and the loading goes
+            server.Dispose();
+            screen = phone.Run("row listCosts 007-260003");
+            Session.Shows(screen, T("LBL_FAILLOADDATA").Trim(), "* loading off");
+            Assert.DoesNotContain("APP EXCEPTION", screen);
         }
 
         [Fact]
@@ -143,7 +151,7 @@ namespace APPSaisieFrais.Tests
             phone.Run("row listCosts 007-260004");
             Session.Post(server, "/cost/delete", "{\"index\":\"007-260004\"}");
             Delete();
-            Assert.Contains("DIALOG alert \"" + T("BTN_ACCEPT") + "\": Aucune dépense ne porte la référence 007-260004.", phone.Run("ok"));
+            Assert.Contains($"DIALOG alert \"{T("LBL_ERROR")}\": Aucune dépense ne porte la référence 007-260004. [{T("BTN_ACCEPT")}]", phone.Run("ok"));
             phone.Run("ok");
             server.Dispose();
             Delete();
@@ -183,6 +191,23 @@ namespace APPSaisieFrais.Tests
             Assert.Equal((1, 109, 1), ((int)charge["IdCategory"], (int)charge["IdType"], (int)charge["IdCountry"]));
             Assert.Equal(File.ReadAllBytes(receipt), Convert.FromBase64String((string)charge["Picture"]));
             Assert.Equal(JTokenType.Null, charge["Document"].Type);
+        }
+
+        [Fact]
+        public void WithoutALanguageTheFormLoadsFrenchCategoriesAndAReceiptWithoutADateGivesToday()
+        {
+            var fresh = phones.Start();
+            var categories = fresh.OnUi(() => new EditCostPageViewModel().Categories.Select(c => c.name).ToList());
+            Assert.Equal(JArray.Parse(Session.Get(server, "/cost/categories?idCompany=1")).Select(c => (string)c["name"]), categories);
+            Assert.DoesNotContain("DIALOG", fresh.Run("screen"));
+            fresh.Dispose();
+
+            var phone = Editing(out _);
+            var page = Assert.IsType<EditCostPage>(phone.VisiblePage);
+            phone.OnUi(() => { page.ocrData = new OcrData { Total = "23,40", Date = "", Time = "12:34" }; page.DisplayData(); });
+            var screen = phone.Run("screen");
+            Assert.DoesNotContain("APP EXCEPTION", screen);
+            Assert.Contains("DatePicker dateDepense: " + Day(0, "yyyy-MM-dd"), screen);
         }
 
         [Fact]

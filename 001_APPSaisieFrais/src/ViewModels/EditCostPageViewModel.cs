@@ -57,9 +57,9 @@ namespace APPSaisieFrais.ViewModels
             try
             {
                 Categories.Clear();
-                // The company id comes from the app language: "FR" maps to 1, and any other
-                // language, including "ES", maps to 2.
-                long idCompany = App.CurrentLanguage.Equals("FR") ? 1 : 2;
+                // The company id comes from the app language: "FR", or none yet (French is the
+                // default), maps to 1, and any other language, including "ES", maps to 2.
+                long idCompany = (App.CurrentLanguage ?? "FR").Equals("FR") ? 1 : 2;
                 List<Category> list = WebDataServices.Instance.Get<List<Category>>("/cost/categories?idCompany=" + idCompany);
                 Categories.ReplaceRange(list);
             }

@@ -37,12 +37,27 @@ namespace APPSaisieFrais.Views.Home
         public async void GetData(string index)
         {
             UserDialogs.Instance.ShowLoading(viewModel.Resources["LBL_LOADING"]);
-            // The company id sent to the server follows the app language: 1 for "FR", 2 for any
-            // other.
-            var currentCompany = App.CurrentLanguage.Equals("FR") ? 1 : 2;
-            var costPageObject = await WebDataServices.Instance.GetAsync<LIBSaisieFrais.Models.CostPage>("/cost/cost?index="+ index + "&idCompany="+ currentCompany);
+            // The company id sent to the server follows the app language: 1 for "FR" or none yet
+            // (French is the default), 2 for any other.
+            var currentCompany = (App.CurrentLanguage ?? "FR").Equals("FR") ? 1 : 2;
+            LIBSaisieFrais.Models.CostPage costPageObject;
+            try
+            {
+                costPageObject = await WebDataServices.Instance.GetAsync<LIBSaisieFrais.Models.CostPage>("/cost/cost?index="+ index + "&idCompany="+ currentCompany);
+            }
+            catch (Exception)
+            {
+                costPageObject = null;
+            }
 
             LIBSaisieFrais.Models.CostPage costPage = costPageObject;
+            // A failed fetch or an empty answer leaves the page empty with a notice.
+            if (costPage == null)
+            {
+                UserDialogs.Instance.HideLoading();
+                UserDialogs.Instance.Alert(viewModel.Resources["LBL_FAILLOADDATA"]);
+                return;
+            }
 
             // Each picker gets a one-item list holding only the saved value, so it shows that
             // value but offers no other choice.
@@ -135,7 +150,7 @@ namespace APPSaisieFrais.Views.Home
             if (result.StartsWith("#") || result.StartsWith("$"))
             {
                 UserDialogs.Instance.HideLoading();
-                await UserDialogs.Instance.AlertAsync(result.Replace("#", ""), viewModel.Resources["BTN_ACCEPT"], null);
+                await UserDialogs.Instance.AlertAsync(result.Replace("#", ""), viewModel.Resources["LBL_ERROR"], viewModel.Resources["BTN_ACCEPT"]);
             }
             else
             {

@@ -66,7 +66,7 @@ namespace APPSaisieFrais.Views.Home
         {
             viewModel.LoadLowWorkerCommand.Execute(null);
             totalttc.Text = ocrData.Total;
-            dateDepense.Date = Convert.ToDateTime(ocrData.Date);
+            if (!string.IsNullOrEmpty(ocrData.Date)) dateDepense.Date = Convert.ToDateTime(ocrData.Date);
 
             if (string.IsNullOrEmpty(ocrData.Time))
             {
@@ -266,9 +266,10 @@ namespace APPSaisieFrais.Views.Home
                 charge.overnight = int.Parse(nbNight.Text);
             }
 
-            FileInfo fi = new FileInfo(file.Path);
-            Byte[] b = File.ReadAllBytes(file.Path);
-            charge.pictureExtension = fi.Extension;
+            // Without a photo the charge is posted without a picture.
+            FileInfo fi = file == null ? null : new FileInfo(file.Path);
+            Byte[] b = file == null ? null : File.ReadAllBytes(file.Path);
+            charge.pictureExtension = fi?.Extension;
             
             string response = string.Empty; 
             if (pdfFile != null)
@@ -282,6 +283,7 @@ namespace APPSaisieFrais.Views.Home
                     pdfByte = ms.ToArray();
                     ms.Dispose();
                 }
+                stream.Dispose();
                 // Only a document larger than 10 bytes is posted along with the charge; a smaller
                 // one is left out and the charge is posted without it.
                 if (pdfByte.Length > 10)
@@ -349,8 +351,9 @@ namespace APPSaisieFrais.Views.Home
 
             try
             {
-                // Subcategory language id 1 is used for FR. Every other language uses 2.
-                long language = (App.CurrentLanguage.Equals("FR")) ? 1 : 2;
+                // Subcategory language id 1 is used for FR, or no language yet (French is the
+                // default). Every other language uses 2.
+                long language = ((App.CurrentLanguage ?? "FR").Equals("FR")) ? 1 : 2;
                 subcat = await viewModel.GetSubCategories(language);
                 viewModel.SubCategories.ReplaceRange(subcat);
             }
