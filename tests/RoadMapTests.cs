@@ -1,9 +1,11 @@
 // Tests of the issue "Road map: weeks, visit detail, reports, team list", through the app's pages.
 using System;
+using System.Collections.Concurrent;
 using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
+using APPSaisieFrais.ViewModels;
 using APPSaisieFrais.Views.Menu;
 using APPSaisieFrais.Views.Roadmap;
 using SaisieFrais.Host;
@@ -81,6 +83,23 @@ namespace APPSaisieFrais.Tests
             screen = home.Run("tap " + T("MENU_ROADMAP"));
             Assert.IsType<RoadMapWeek>(home.VisiblePage);
             Session.Shows(screen, "ListView CurrentWeeks: 1 row", "Supermarché Les Tilleuls", T("COSTPAGE_COMMENT") + " / Visite de contrôle qualité.");
+        }
+
+        [Fact]
+        public void TheCurrentWeekFillsItsListOnTheUiThreadAndTheDatedWeekPageMakesAPagePerDay()
+        {
+            var phone = Session.SignIn(phones, "jdupont");
+            Session.Menu(phone, "MENU_ROADMAP");
+            var model = (RoadMapWeekViewModel)phone.OnUi(() => phone.VisiblePage.BindingContext);
+            int ui = phone.OnUi(() => Environment.CurrentManagedThreadId);
+            var threads = new ConcurrentQueue<int>();
+            model.CurrentWeeks.CollectionChanged += (s, e) => threads.Enqueue(Environment.CurrentManagedThreadId);
+            phone.OnUi(() => model.LoadCurrentWeeksCommand.Execute(null));
+            Assert.Contains("ListView CurrentWeeks: 3 rows", phone.Run("screen"));
+            Assert.Equal(new[] { ui, ui }, threads);
+
+            var pages = phone.OnUi(() => { var week = new RoadMapWeek(DateTime.Today) { ItemsSource = model.CurrentWeeks }; return week.Children.ToList(); });
+            Assert.Equal(model.CurrentWeeks, pages.Select(p => Assert.IsType<ContentPage>(p).BindingContext));
         }
 
         [Fact]

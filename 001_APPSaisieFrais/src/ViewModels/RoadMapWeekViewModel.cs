@@ -108,9 +108,9 @@ namespace APPSaisieFrais.ViewModels
                 DateTime one = rightNow.AddDays(offset);
 
                 // The Monday is sent as DateTime ticks of local midnight alongside the week
-                // number; ConfigureAwait(false) means the code after this await may not resume on
-                // the UI thread.
-                List<CurrentWeek> currentweeks = await WebDataServices.Instance.GetAsync<List<CurrentWeek>>("/roadmap/currentweek?id=" + id.ToString() + "&date="+ one.Ticks + "&numWeek="+numWeek).ConfigureAwait(false);//On récupere les rm de l'utilisateur actuel
+                // number; the code after this await resumes on the UI thread, which the bound list
+                // needs.
+                List<CurrentWeek> currentweeks = await WebDataServices.Instance.GetAsync<List<CurrentWeek>>("/roadmap/currentweek?id=" + id.ToString() + "&date="+ one.Ticks + "&numWeek="+numWeek);//On récupere les rm de l'utilisateur actuel
 
                 foreach (var i in currentweeks)
                 { 

@@ -117,9 +117,10 @@ namespace APPSaisieFrais.Views.Roadmap
                 // no height, so only this summary line shows.
                 Grid.SetRow(globalLayout, 0);
 
-                return new ViewCell
+                // A carousel's template makes its pages, so the day card is a page's content.
+                return new ContentPage
                 {
-                    View = new StackLayout
+                    Content = new StackLayout
                     {
                         Margin = new Thickness(0d),
                         Children =
