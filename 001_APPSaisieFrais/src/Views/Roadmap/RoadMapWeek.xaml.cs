@@ -21,11 +21,11 @@ namespace APPSaisieFrais.Views.Roadmap
         private ToolbarItem titleThree;
         private ListView CurrentWeeksThree;
 
-        // Each week's day cell, built by p.LoadDataTemplate.
-        private readonly Func<object> LoadCurrentWeeksTemplate = new p().LoadDataTemplate;
-        private readonly Func<object> LoadCurrentWeeksOneTemplate = new p().LoadDataTemplate;
-        private readonly Func<object> LoadCurrentWeeksTwoTemplate = new p().LoadDataTemplate;
-        private readonly Func<object> LoadCurrentWeeksThreeTemplate = new p().LoadDataTemplate;
+        // Each week's day cell, built by DayCell.LoadDataTemplate.
+        private readonly Func<object> LoadCurrentWeeksTemplate = new DayCell().LoadDataTemplate;
+        private readonly Func<object> LoadCurrentWeeksOneTemplate = new DayCell().LoadDataTemplate;
+        private readonly Func<object> LoadCurrentWeeksTwoTemplate = new DayCell().LoadDataTemplate;
+        private readonly Func<object> LoadCurrentWeeksThreeTemplate = new DayCell().LoadDataTemplate;
 
         public RoadMapWeek()
         {

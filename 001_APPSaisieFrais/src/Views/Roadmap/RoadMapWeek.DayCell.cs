@@ -5,7 +5,7 @@ namespace APPSaisieFrais.Views.Roadmap
 {
 	public partial class RoadMapWeek : CarouselPage
 	{
-        private sealed partial class p
+        private sealed partial class DayCell
         {
             /// <summary>
             /// Builds the view for one roadmap entry. Each binding path is resolved against the
