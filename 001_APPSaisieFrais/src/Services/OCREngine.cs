@@ -55,7 +55,6 @@ namespace APPSaisieFrais.Services
         {
             using (var client = GetOcrClient())
             {
-                XmlDocument doc = new XmlDocument();
                 var result = await ProcessReceipt(client, filePath);
                 // _serviceProvider is never assigned in this class, so this call does nothing
                 // beyond a null check.
@@ -97,17 +96,14 @@ namespace APPSaisieFrais.Services
                 // file uploaded.
                 var task = await client.ProcessReceiptAsync(processingSettings, fileStream, filePath);
 
-                using (var webClient = new WebClient())
+                // Reads the first result URL as XML with DTDs prohibited, so a document with a
+                // DOCTYPE fails to load and throws.
+                using (var reader = XmlReader.Create(task.ResultUrls.First(), new XmlReaderSettings { DtdProcessing = DtdProcessing.Prohibit }))
                 {
-                    // Reads the first result URL as XML with DTDs prohibited, so a document with a
-                    // DOCTYPE fails to load and throws.
-                    using (var reader = XmlReader.Create(task.ResultUrls.First(), new XmlReaderSettings { DtdProcessing = DtdProcessing.Prohibit }))
-                    {
-                        doc.Load(reader);
-                    }
-
-                    return doc;
+                    doc.Load(reader);
                 }
+
+                return doc;
             }
         }
 

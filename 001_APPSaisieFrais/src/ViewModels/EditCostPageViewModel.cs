@@ -102,13 +102,12 @@ namespace APPSaisieFrais.ViewModels
                 // match is found, Find returns null and Remove(null) leaves the list unchanged.
                 list.Remove(list.Find(a => a.idWorker.Equals(idWorker)));
 
-                List<SelectableItem<LowWorker>> listLower2 = new List<SelectableItem<LowWorker>>();
+                List<SelectableItem<LowWorker>> selectableWorkers = new List<SelectableItem<LowWorker>>();
                 foreach (LowWorker item in list)
                 {
-                    SelectableItem<LowWorker> worker2 = new SelectableItem<LowWorker>(item);
-                    listLower2.Add(worker2);
+                    selectableWorkers.Add(new SelectableItem<LowWorker>(item));
                 }
-                LowWorkers.ReplaceRange(listLower2);
+                LowWorkers.ReplaceRange(selectableWorkers);
             }
             catch (Exception exception)
             {

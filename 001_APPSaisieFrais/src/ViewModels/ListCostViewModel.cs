@@ -96,13 +96,13 @@ namespace APPSaisieFrais.ViewModels
                 switch (source)
                 {
                     case "En attente de paiement":
-                        return (string)Resources["LISTCOSTPAGE_LBLWAITINGPAY"];
+                        return Resources["LISTCOSTPAGE_LBLWAITINGPAY"];
                     case "Refusée":
-                        return (string)Resources["LISTCOSTPAGE_LBLREFUSED"];
+                        return Resources["LISTCOSTPAGE_LBLREFUSED"];
                     case "Payée":
-                        return (string)Resources["LISTCOSTPAGE_LBLPAID"];
+                        return Resources["LISTCOSTPAGE_LBLPAID"];
                     case "En attente de contrôle":
-                        return (string)Resources["LISTCOSTPAGE_TOCONTROL"];
+                        return Resources["LISTCOSTPAGE_TOCONTROL"];
                 }
             }           
 

@@ -26,9 +26,6 @@ namespace APPSaisieFrais.ViewModels
         {
             CurrentDetailsEffectiveLists = new ObservableRangeCollection<CurrentDetailsEffectiveList>();
             LoadCurrentDetailsListCommand = new Command(async () => await ExecuteLoadCurrentDetailsListCommand(idServices));
-            // Assigns the field to itself, so rmdl stays null.
-            rmdl = rmdl;
-
             this.roadMapDetailList = roadMapDetailList;
             this.idServices = idServices;
         }

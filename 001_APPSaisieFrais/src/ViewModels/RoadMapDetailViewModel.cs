@@ -34,11 +34,11 @@ namespace APPSaisieFrais.ViewModels
         /// <summary>
         /// Raises lastInventory with a fresh object as sender, not this view model.
         /// </summary>
-        public void lastInventoryName()
+        public void OnLastInventory()
         {
             lastInventory?.Invoke(new object(), new EventArgs());
         }
-        public void informationSuppName()
+        public void OnInformationSupp()
         {
             if (informationSupp != null)
             {
@@ -46,7 +46,7 @@ namespace APPSaisieFrais.ViewModels
             }
         }
 
-        public void PrevisiteName()
+        public void OnPrevisite()
         {
             if (previsite != null)
             {
@@ -70,7 +70,7 @@ namespace APPSaisieFrais.ViewModels
             CurrentDetailsRices = new ObservableRangeCollection<CurrentDetailRice>();
             LoadGetReportsAppelPrepaCommand = new Command(async () => await ExecuteLoadGetReportsAppelPrepaCommand(idServices));
             LoadGetReportsLastInventoryCommand = new Command(async () => await ExecuteLoadGetReportsLastInventoryCommand(idServices));
-            LoadGetReportsPrevisiteCommand = new Command(async () => await ExecuteLoadGetReportsPrevisteCommand(idServices));
+            LoadGetReportsPrevisiteCommand = new Command(async () => await ExecuteLoadGetReportsPrevisiteCommand(idServices));
             LoadCurrentDetailsCommand = new Command(async () => await ExecuteLoadCurrentDetailsCommand(idServices));
             this.rmd = rmd;
         }
@@ -99,13 +99,12 @@ namespace APPSaisieFrais.ViewModels
                         // "Paris" give " 75001 Paris".
                         item.nameTown = " " + item.postcodeTown +" " + item.nameTown;
                         item.nameContact = item.nameContact + " " + item.firstNameContact + "\n " + item.numTelMobileContact;
-                        item.cMallNameCustomers = (string)Resources["ROADMAPDETAIL_MALL"] + item.mallNameCustomers + "\n " + item.mallAccessCustomers + "\n " + item.cMallNameCustomers + "\n " + item.cMallnumMobileCustomers;
-                        item.overallmessageServices = item.overallmessageServices;
-                        item.nameCodeCustomers = (string)Resources["ROADMAPDETAIL_MAG_CODE"] + item.nameCodeCustomers;
-                        item.stockplannedText = (string)Resources["ROADMAPDETAIL_STOCK"] + item.stockPlannedServices;
+                        item.cMallNameCustomers = Resources["ROADMAPDETAIL_MALL"] + item.mallNameCustomers + "\n " + item.mallAccessCustomers + "\n " + item.cMallNameCustomers + "\n " + item.cMallnumMobileCustomers;
+                        item.nameCodeCustomers = Resources["ROADMAPDETAIL_MAG_CODE"] + item.nameCodeCustomers;
+                        item.stockplannedText = Resources["ROADMAPDETAIL_STOCK"] + item.stockPlannedServices;
                         // A missing staff count is shown as 0 instead of being left blank.
                         item.countOperatorClientServices = item.countOperatorClientServices ?? 0;                        
-                        item.opperatorClientServicesText = (string)Resources["ROADMAPDETAIL_CUSTOMER_STAFF"] + item.countOperatorClientServices;
+                        item.opperatorClientServicesText = Resources["ROADMAPDETAIL_CUSTOMER_STAFF"] + item.countOperatorClientServices;
                         item.procedureFolderNameLien = "https://documents.example/Documents%20partages/Bases%20et%20procédures/" + item.procedureFolderName;
 
                         // The title, idInventory and dateplannedstring take the last detail's
@@ -152,12 +151,12 @@ namespace APPSaisieFrais.ViewModels
             IsBusy = true;
             try
             {
-                UserDialogs.Instance.ShowLoading((string)Resources["LBL_LOADING"], MaskType.None);
+                UserDialogs.Instance.ShowLoading(Resources["LBL_LOADING"], MaskType.None);
                 byte[] reportAP = await WebDataServices.Instance.GetAsync<byte[]>("/roadmap/getreportappelprepa?idServices=" + idServices);
                 // An empty report fires informationSupp, as the other two reports do.
                 if (reportAP == null || reportAP.Length == 0)
                 {
-                    informationSuppName();
+                    OnInformationSupp();
                     return;
                 }
                 if (reportAP.Length > 0)
@@ -201,11 +200,11 @@ namespace APPSaisieFrais.ViewModels
                
                 try
                 {
-                    UserDialogs.Instance.ShowLoading((string)Resources["LBL_LOADING"], MaskType.None);
+                    UserDialogs.Instance.ShowLoading(Resources["LBL_LOADING"], MaskType.None);
                     byte[] lstinventaireArray = await WebDataServices.Instance.GetAsync<byte[]>("/roadmap/getreportlastinventory?idServices=" + idServices);
                     if (lstinventaireArray == null || lstinventaireArray.Length == 0)
                     { 
-                        lastInventoryName();
+                        OnLastInventory();
                         // Returning inside the try still runs the outer finally, which hides the
                         // loading overlay.
                         return;
@@ -240,7 +239,7 @@ namespace APPSaisieFrais.ViewModels
             }
         }
 
-        async Task ExecuteLoadGetReportsPrevisteCommand(int idServices)
+        async Task ExecuteLoadGetReportsPrevisiteCommand(int idServices)
         {
             IsBusy = true;
 
@@ -248,7 +247,7 @@ namespace APPSaisieFrais.ViewModels
             {                
                 try
                 {
-                    UserDialogs.Instance.ShowLoading((string)Resources["LBL_LOADING"], MaskType.None);
+                    UserDialogs.Instance.ShowLoading(Resources["LBL_LOADING"], MaskType.None);
                     // The cast throws if the "language" property was never stored; the inner catch
                     // reports this.
                     string selectedLang = (string)Application.Current.Properties["language"];
@@ -257,7 +256,7 @@ namespace APPSaisieFrais.ViewModels
                     byte[] rappelConsignesArray = await WebDataServices.Instance.GetAsync<byte[]>("/roadmap/GetReportPrevisite?idServices=" + idServices.ToString() + "&lang=" + selectedLang);
                     if (rappelConsignesArray == null || rappelConsignesArray.Length == 0)
                     {
-                        PrevisiteName();
+                        OnPrevisite();
                         return;
                     }
                     if (rappelConsignesArray.Length > 0)

@@ -97,9 +97,6 @@ namespace APPSaisieFrais.ViewModels
 
                 //Calcul du lundi de la semaine
                 DateTime rightNow = DateTime.Today;
-                // Adding 0 days keeps this block shaped like the other three loaders, which add 7,
-                // 14 and 21.
-                rightNow = rightNow.AddDays(0);
                 // Offset goes back to the most recent Monday, or today when today is Monday.
                 // Sunday: 1 - 0 = 1, above zero, so 1 - 7 = -6, six days back. Wednesday: 1 - 3 =
                 // -2.

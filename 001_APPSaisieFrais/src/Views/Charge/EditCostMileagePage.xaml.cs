@@ -93,9 +93,9 @@ namespace APPSaisieFrais.Views.Charge
 
             // With a rate of 0 the divisor is 1, so VATamount is always 0. For example, an amount
             // of 60 gives 60 / 1 × 0 = 0.
-            var vatRate = float.Parse("0");
-            var total_VAT = (float)post_Charges.amount / (float.Parse(vatRate.ToString()) + 1);
-            post_Charges.VATamount = (decimal)(total_VAT * float.Parse(vatRate.ToString()));
+            var vatRate = 0f;
+            var total_HT = (float)post_Charges.amount / (vatRate + 1);
+            post_Charges.VATamount = (decimal)(total_HT * vatRate);
             // The description puts the kilometre count first, followed by the comment.
             post_Charges.description = "Km saisis : " + numberKms.Text + " " + edtCommentaire.Text;
 

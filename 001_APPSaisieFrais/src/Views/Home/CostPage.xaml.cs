@@ -40,17 +40,16 @@ namespace APPSaisieFrais.Views.Home
             // The company id sent to the server follows the app language: 1 for "FR" or none yet
             // (French is the default), 2 for any other.
             var currentCompany = (App.CurrentLanguage ?? "FR").Equals("FR") ? 1 : 2;
-            LIBSaisieFrais.Models.CostPage costPageObject;
+            LIBSaisieFrais.Models.CostPage costPage;
             try
             {
-                costPageObject = await WebDataServices.Instance.GetAsync<LIBSaisieFrais.Models.CostPage>("/cost/cost?index="+ index + "&idCompany="+ currentCompany);
+                costPage = await WebDataServices.Instance.GetAsync<LIBSaisieFrais.Models.CostPage>("/cost/cost?index="+ index + "&idCompany="+ currentCompany);
             }
             catch (Exception)
             {
-                costPageObject = null;
+                costPage = null;
             }
 
-            LIBSaisieFrais.Models.CostPage costPage = costPageObject;
             // A failed fetch or an empty answer leaves the page empty with a notice.
             if (costPage == null)
             {

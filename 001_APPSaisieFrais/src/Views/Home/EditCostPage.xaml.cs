@@ -47,7 +47,6 @@ namespace APPSaisieFrais.Views.Home
             // until a country or a matching subcategory is chosen.
             ttcconvertit.IsVisible = false;
             lblTtcConverti.IsVisible = false;
-            ttcconvertit.IsVisible = false;
             category.IsVisible = false;
             subCategory.IsVisible = false;
             actualCurrencyConvert.IsVisible = false;
@@ -201,9 +200,9 @@ namespace APPSaisieFrais.Views.Home
             // The count covers the selected colleagues plus the employee entering the charge.
             charge.nbWorker = countWorker + 1;
             charge.idWorker = int.Parse(Xamarin.Forms.Application.Current.Properties["idWorker"].ToString());
-            Category c = (Category)category.SelectedItem;
+            Category selectedcat = (Category)category.SelectedItem;
             SubCategory selectedsubcat = (SubCategory)subCategory.SelectedItem;
-            charge.idCategory = c.IdEnumChargeCategory;
+            charge.idCategory = selectedcat.IdEnumChargeCategory;
             charge.idType = selectedsubcat.IdEnumChargeType;
             LowCountry selectedcountry = (LowCountry)country.SelectedItem;
             // A non-euro country requires the converted amount, so the amount sent is always in
@@ -238,8 +237,8 @@ namespace APPSaisieFrais.Views.Home
             // The amount includes VAT, so dividing by (1 + rate) gives the net amount, and net
             // times rate gives the VAT. For example, 120.00 at a rate of 0.20 gives a net of 120 /
             // 1.20 = 100 and VAT of 20.
-            decimal vatAmount = charge.amount / (decimal.Parse(vatRate) + (decimal)1.00);
-            charge.VATamount = vatAmount * decimal.Parse(vatRate);
+            decimal netAmount = charge.amount / (decimal.Parse(vatRate) + 1.00m);
+            charge.VATamount = netAmount * decimal.Parse(vatRate);
 
             if (string.IsNullOrEmpty(edtCommentaire.Text))
             {
@@ -268,7 +267,7 @@ namespace APPSaisieFrais.Views.Home
 
             // Without a photo the charge is posted without a picture.
             FileInfo fi = file == null ? null : new FileInfo(file.Path);
-            Byte[] b = file == null ? null : File.ReadAllBytes(file.Path);
+            Byte[] picture = file == null ? null : File.ReadAllBytes(file.Path);
             charge.pictureExtension = fi?.Extension;
             
             string response = string.Empty; 
@@ -288,16 +287,16 @@ namespace APPSaisieFrais.Views.Home
                 // one is left out and the charge is posted without it.
                 if (pdfByte.Length > 10)
                 {
-                    response = await WebServices.postChargesWithFile(charge, b, pdfByte, extension);
+                    response = await WebServices.postChargesWithFile(charge, picture, pdfByte, extension);
                 }
                 else
                 {
-                    response = await WebServices.postChargesWithFile(charge, b, null, null);
+                    response = await WebServices.postChargesWithFile(charge, picture, null, null);
                 }
             }
             else
             {
-                response = await WebServices.postChargesWithFile(charge, b, null, null);
+                response = await WebServices.postChargesWithFile(charge, picture, null, null);
             }
 
 

@@ -66,7 +66,7 @@ namespace APPSaisieFrais.Views.Roadmap
         {
             // Items whose idServices is -1 have no detail page, so a tap on them does nothing. The
             // cast gives null for any item that is not a CurrentWeek.
-            CurrentWeek item = e.Item as CurrentWeek; if (item.idServices == -1) return; item = e.Item as CurrentWeek;
+            CurrentWeek item = e.Item as CurrentWeek; if (item.idServices == -1) return;
             RoadMapDetail detailPage = new RoadMapDetail((int)item.idServices);
             await Navigation.PushAsync(detailPage);
         }
