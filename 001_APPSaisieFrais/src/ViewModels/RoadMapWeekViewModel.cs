@@ -102,12 +102,12 @@ namespace APPSaisieFrais.ViewModels
                 // -2.
                 int offset = (int)DayOfWeek.Monday - (int)rightNow.DayOfWeek;
                 if (offset > 0) offset -= 7;
-                DateTime one = rightNow.AddDays(offset);
+                DateTime monday = rightNow.AddDays(offset);
 
                 // The Monday is sent as DateTime ticks of local midnight alongside the week
                 // number; the code after this await resumes on the UI thread, which the bound list
                 // needs.
-                List<CurrentWeek> currentweeks = await WebDataServices.Instance.GetAsync<List<CurrentWeek>>("/roadmap/currentweek?id=" + id.ToString() + "&date="+ one.Ticks + "&numWeek="+numWeek);//On récupere les rm de l'utilisateur actuel
+                List<CurrentWeek> currentweeks = await WebDataServices.Instance.GetAsync<List<CurrentWeek>>("/roadmap/currentweek?id=" + id.ToString() + "&date="+ monday.Ticks + "&numWeek="+numWeek);//On récupere les rm de l'utilisateur actuel
 
                 foreach (var i in currentweeks)
                 { 
@@ -187,10 +187,10 @@ namespace APPSaisieFrais.ViewModels
                 rightNow = rightNow.AddDays(7);
                 int offset = (int)DayOfWeek.Monday - (int)rightNow.DayOfWeek;
                 if (offset > 0) offset -= 7;
-                DateTime one = rightNow.AddDays(offset);
+                DateTime monday = rightNow.AddDays(offset);
 
                 // Same endpoint as the current week; only the date and week number differ.
-                List<CurrentWeek> currentweeks = await WebDataServices.Instance.GetAsync<List<CurrentWeek>>("/roadmap/currentweek?id=" + id.ToString() + "&date=" + one.Ticks + "&numWeek=" + numWeekOne);
+                List<CurrentWeek> currentweeks = await WebDataServices.Instance.GetAsync<List<CurrentWeek>>("/roadmap/currentweek?id=" + id.ToString() + "&date=" + monday.Ticks + "&numWeek=" + numWeekOne);
 
                 foreach (var i in currentweeks)
                 {
@@ -260,9 +260,9 @@ namespace APPSaisieFrais.ViewModels
                 rightNow = rightNow.AddDays(14);
                 int offset = (int)DayOfWeek.Monday - (int)rightNow.DayOfWeek;
                 if (offset > 0) offset -= 7;
-                DateTime two = rightNow.AddDays(offset);
+                DateTime monday = rightNow.AddDays(offset);
 
-                List<CurrentWeek> currentweeks = await WebDataServices.Instance.GetAsync<List<CurrentWeek>>("/roadmap/currentweek?id=" + id.ToString() + "&date=" + two.Ticks + "&numWeek=" + numWeekTwo);
+                List<CurrentWeek> currentweeks = await WebDataServices.Instance.GetAsync<List<CurrentWeek>>("/roadmap/currentweek?id=" + id.ToString() + "&date=" + monday.Ticks + "&numWeek=" + numWeekTwo);
 
                 foreach (var i in currentweeks)
                 {
@@ -312,8 +312,8 @@ namespace APPSaisieFrais.ViewModels
         }
 
         /// <summary>
-        /// Same steps for twenty-one days ahead; the local numWeek hides the property, so the
-        /// current week's number is left as it is.
+        /// Same steps for twenty-one days ahead; the week number is a local copy and numWeekThree
+        /// is not updated.
         /// </summary>
         async Task ExecuteLoadCurrentWeeksThreeCommand()
         {
@@ -323,7 +323,7 @@ namespace APPSaisieFrais.ViewModels
             {
                 CurrentWeeksThree.Clear();
 
-                int numWeek = CultureInfo.CurrentCulture.Calendar.GetWeekOfYear(DateTime.Now.AddDays(21), CalendarWeekRule.FirstFullWeek, DayOfWeek.Monday);//On recupere le numéro de semaine dans trois semaines
+                int numWeekThree = CultureInfo.CurrentCulture.Calendar.GetWeekOfYear(DateTime.Now.AddDays(21), CalendarWeekRule.FirstFullWeek, DayOfWeek.Monday);//On recupere le numéro de semaine dans trois semaines
 
                 long id = (long)Application.Current.Properties["idWorker"];
 
@@ -332,9 +332,9 @@ namespace APPSaisieFrais.ViewModels
                 rightNow = rightNow.AddDays(21);
                 int offset = (int)DayOfWeek.Monday - (int)rightNow.DayOfWeek;
                 if (offset > 0) offset -= 7;
-                DateTime three = rightNow.AddDays(offset);
+                DateTime monday = rightNow.AddDays(offset);
 
-                List<CurrentWeek> currentweeks = await WebDataServices.Instance.GetAsync<List<CurrentWeek>>("/roadmap/currentweek?id=" + id.ToString() + "&date=" + three.Ticks + "&numWeek=" + numWeek);
+                List<CurrentWeek> currentweeks = await WebDataServices.Instance.GetAsync<List<CurrentWeek>>("/roadmap/currentweek?id=" + id.ToString() + "&date=" + monday.Ticks + "&numWeek=" + numWeekThree);
 
                 foreach (var i in currentweeks)
                 {
