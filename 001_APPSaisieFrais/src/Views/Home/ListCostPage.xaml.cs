@@ -35,10 +35,10 @@ namespace APPSaisieFrais.Views.Home
             // lastEditKm is in the current month (and year); checked once, at construction.
             if (Application.Current.Properties.ContainsKey("registration") && !string.IsNullOrEmpty(Application.Current.Properties["registration"].ToString()))
             {
-                DateTime d1 = (DateTime)Application.Current.Properties["lastEditKm"];
+                DateTime lastEditKm = (DateTime)Application.Current.Properties["lastEditKm"];
                 if (DateTime.Today.Day > 17)
                 {
-                    if (d1.Month != DateTime.Today.Month || d1.Year != DateTime.Today.Year)
+                    if (lastEditKm.Month != DateTime.Today.Month || lastEditKm.Year != DateTime.Today.Year)
                     {
                         this.btnAddCost.IsEnabled = false;
                     }

@@ -59,7 +59,7 @@ namespace APPSaisieFrais.Views.Login
 
             UserDialogs.Instance.ShowLoading(viewModel.Resources["LBL_LOADING"], MaskType.Black);
 
-            Connect retour = new LIBSaisieFrais.Models.Connect();
+            Connect retour;
             string login = tbxId.Text;
 			string pwd = tbxMDP.Text;
 
@@ -71,9 +71,9 @@ namespace APPSaisieFrais.Views.Login
                 return;
             }
 
-            string temp = await WebDataServices.Instance.UserConnect(login, pwd);
+            string response = await WebDataServices.Instance.UserConnect(login, pwd);
 
-            if (temp.StartsWith("$"))
+            if (response.StartsWith("$"))
             {
                 UserDialogs.Instance.HideLoading();
                 await UserDialogs.Instance.AlertAsync(viewModel.Resources["LOGIN_NETWORK_FAIL"], viewModel.Resources["LBL_ERROR"], viewModel.Resources["BTN_ACCEPT"]);
@@ -81,7 +81,7 @@ namespace APPSaisieFrais.Views.Login
                 return;
             }
 
-            retour = JsonConvert.DeserializeObject<Connect>(temp);
+            retour = JsonConvert.DeserializeObject<Connect>(response);
 
 			retour.message = retour.message.Replace("\"", "");
 
